@@ -30,7 +30,7 @@ public class UILockScreen : MonoBehaviour {
     /// <summary>
     /// Several delayed calls can be pending at once, and the last to finish decides the state.
     /// </summary>
-    public void EnableInputAfterPause(float pauseTime, bool state) {
+    public void EnableInputAfterPause(float pauseTime, bool state = true) {
         StartCoroutine(ChangeInputAfterPause(pauseTime, state));
     }
 

@@ -1738,7 +1738,7 @@ public class User : MonoBehaviour
 		SendUserData(false, false, string.Empty, "none");
 	}
 
-	public void SendUserData(bool fromProfile, bool getUpdate, string newName, string newEmail)
+	public void SendUserData(bool fromProfile = false, bool getUpdate = false, string newName = "", string newEmail = "none")
 	{
 		GSRequestData chatterIds = new GSRequestData();
 		// The selected chatter ids are sent every time the user data is saved.

@@ -1,0 +1,7 @@
+// Stand-in for DOTween (DG.Tweening): the game imports the namespace but calls nothing in it.
+namespace DG.Tweening
+{
+	internal static class TweeningNamespace
+	{
+	}
+}
