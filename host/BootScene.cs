@@ -30,11 +30,6 @@ namespace Host
 			BuildMessageBoxes(ui);
 			ui.gameObject.AddComponent<RelocalizeOnLanguageChange>();
 			B.Go("LockScreen", null, typeof(UILockScreen));
-
-			foreach (GameObject root in EngineHost.RootObjects())
-			{
-				UnityEngine.Object.DontDestroyOnLoad(root);
-			}
 		}
 
 		static void BuildMessageBoxes(RectTransform ui)

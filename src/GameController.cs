@@ -281,44 +281,22 @@ public class GameController : MonoBehaviour
 	/// </summary>
 	public string GetCurrencyRealPrice(int iapIndex)
 	{
-		Purchaser store = GetPurchaser();
-		if (store == null || iapIndex < 1 || iapIndex >= Purchaser.iaps.Length)
-		{
-			return string.Empty;
-		}
-		return store.GetLocalizedPrice(store.GetProductIdByIndex(iapIndex));
+		return GetPurchaser().GetLocalizedPrice(GetPurchaser().GetProductIdByIndex(iapIndex));
 	}
 
 	public string GetGoldenDiceRealPrice()
 	{
-		Purchaser store = GetPurchaser();
-		if (store == null)
-		{
-			return string.Empty;
-		}
-		return store.GetLocalizedPrice(store.GetProductIdByIndex(0));
+		return GetPurchaser().GetLocalizedPrice(GetPurchaser().GetProductIdByIndex(0));
 	}
 
 	public void PurchaseCurrency(int index)
 	{
-		Purchaser store = GetPurchaser();
-		if (store == null)
-		{
-			ShowNoStore();
-			return;
-		}
-		store.BuyCurrency(index);
+		GetPurchaser().BuyCurrency(index);
 	}
 
 	public void PurchaseGoldenDice()
 	{
-		Purchaser store = GetPurchaser();
-		if (store == null)
-		{
-			ShowNoStore();
-			return;
-		}
-		store.BuyGoldenDice();
+		GetPurchaser().BuyGoldenDice();
 	}
 
 	private Purchaser GetPurchaser()
@@ -328,20 +306,5 @@ public class GameController : MonoBehaviour
 			purchaser = FindObjectOfType<Purchaser>();
 		}
 		return purchaser;
-	}
-
-	/// <summary>
-	/// Without a Purchaser the boxes waiting for the store are released and the purchase error is
-	/// shown, as Purchaser does when the store is not initialized.
-	/// </summary>
-	private void ShowNoStore()
-	{
-		Debug.LogError("Purchase failed: no Purchaser in the scene.");
-		if (MainMenu.instance != null)
-		{
-			MainMenu.instance.SendMessageToPanel("BuyFailed");
-		}
-		UIMessageBoxController.instance.bank.SendMessage("BuyFailed", SendMessageOptions.DontRequireReceiver);
-		UIMessageBoxController.instance.ShowStandart(LocalizationController.GetText("Error"), string.Format("{0}: {1}", LocalizationController.GetText("BuyError"), -4));
 	}
 }

@@ -37,9 +37,7 @@ public class InternetReachabilityVerifier : MonoBehaviour
 		{
 			if (instance == null)
 			{
-				GameObject holder = new GameObject("InternetReachabilityVerifier");
-				DontDestroyOnLoad(holder);
-				instance = holder.AddComponent<InternetReachabilityVerifier>();
+				instance = new GameObject("InternetReachabilityVerifier").AddComponent<InternetReachabilityVerifier>();
 			}
 			return instance;
 		}
@@ -53,6 +51,7 @@ public class InternetReachabilityVerifier : MonoBehaviour
 	void Awake()
 	{
 		instance = this;
+		DontDestroyOnLoad(gameObject);
 		current = Check(GameSparks.Core.GS.ServerAddress);
 		sinceCheck.Restart();
 	}
