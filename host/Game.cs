@@ -46,6 +46,9 @@ namespace Host
 		public Game(GameOptions opts)
 		{
 			options = opts ?? new GameOptions();
+			// The game reads numbers (the physics recordings) with Convert.ToSingle: written with '.'.
+			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
+			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			EngineHost.Reset();
 			B.Reset();
 			EngineHost.ResourcesPath = options.ResourcesPath ?? Path.Combine(AppContext.BaseDirectory, "Resources");
@@ -98,7 +101,7 @@ namespace Host
 						return TypeInto(a[1], a.Count > 2 ? string.Join(" ", a.Skip(2)) : string.Empty);
 					case "tap":
 						Need(a, 3);
-						return Tap(ParseFloat(a[1]), ParseFloat(a[2]));
+						return Tap(a.Skip(1).Select(ParseFloat).ToList());
 					case "key":
 						Need(a, 2);
 						return Key(a[1]);
@@ -285,20 +288,44 @@ namespace Host
 			return "error: " + obj + " is neither an input field nor a slider";
 		}
 
-		string Tap(float x, float y)
+		/// <summary>
+		/// A touch: "tap X Y" presses and lifts a finger; "tap X Y TOX TOY" drags it there over a third
+		/// of a second; eight numbers move two fingers at once (a pinch). The mouse follows the first
+		/// finger, as Unity's mouse simulated from touches does.
+		/// </summary>
+		string Tap(List<float> v)
 		{
-			Vector2 p = new Vector2(x, y);
-			Touch t = new Touch();
-			t.fingerId = 0;
-			t.position = p;
-			t.phase = TouchPhase.Began;
-			Input.SimulateTouches(t);
-			GameObject hit = UIStandIn.PointerDown(p);
-			Step();
-			t.phase = TouchPhase.Ended;
-			Input.SimulateTouches(t);
-			UIStandIn.PointerUp(p);
-			Step();
+			if (v.Count != 2 && v.Count != 4 && v.Count != 8)
+			{
+				throw new ArgumentException("tap takes X Y, X Y TOX TOY, or X Y TOX TOY X2 Y2 TOX2 TOY2");
+			}
+			int fingers = v.Count / 4 + (v.Count == 2 ? 1 : 0), moves = v.Count == 2 ? 0 : 10;
+			Touch[] t = new Touch[fingers];
+			GameObject hit = null;
+			for (int step = 0; step <= moves + 1; step++)
+			{
+				for (int f = 0; f < fingers; f++)
+				{
+					Vector2 from = new Vector2(v[4 * f], v[4 * f + 1]);
+					Vector2 to = v.Count == 2 ? from : new Vector2(v[4 * f + 2], v[4 * f + 3]);
+					Vector2 p = from + (to - from) * (moves == 0 ? 1f : Math.Min(step, moves) / (float)moves);
+					t[f].fingerId = f;
+					t[f].deltaPosition = step == 0 ? Vector2.zero : p - t[f].position;
+					t[f].position = p;
+					t[f].phase = step == 0 ? TouchPhase.Began : step > moves ? TouchPhase.Ended : TouchPhase.Moved;
+				}
+				Input.SimulateTouches((Touch[])t.Clone());
+				Input.SimulateMouse(t[0].position, step <= moves);
+				if (step == 0)
+				{
+					hit = UIStandIn.PointerDown(t[0].position);
+				}
+				else if (step > moves)
+				{
+					UIStandIn.PointerUp(t[0].position);
+				}
+				Step();
+			}
 			return hit != null ? "tapped " + Name(hit) : string.Empty;
 		}
 
@@ -496,6 +523,11 @@ namespace Host
 				{
 					line += " (disabled)";
 				}
+				Text caption = go.GetComponentInChildren<Text>();
+				if (caption != null && caption.color.r == Color.gray.r && caption.color.g == Color.gray.g && caption.color.b == Color.gray.b)
+				{
+					line += " (greyed)";
+				}
 				Transform selected = go.transform.Find("Selected");
 				if ((selected != null && selected.gameObject.activeInHierarchy) ||
 					(button.image != null && button.image.sprite != null && button.image.sprite == button.spriteState.pressedSprite) ||
@@ -555,7 +587,7 @@ namespace Host
 				bool current = MainMenu.instance != null && img.sprite == MainMenu.instance.pageDotSelected;
 				sb.AppendLine("page " + Name(go) + (current ? " (current)" : ""));
 			}
-			if (go.GetComponent<UIImageMask>() != null)
+			if (go.GetComponent<UIImageMask>() != null || (UIMessageBoxController.instance != null && img == UIMessageBoxController.instance.profile.avatar))
 			{
 				sb.AppendLine("avatar " + Name(go) + " " + AvatarInfo(img));
 			}

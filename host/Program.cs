@@ -11,7 +11,7 @@ namespace Host
 		const string Usage =
 			"usage: Host [--server ADDR] [--data DIR] [--showFps] [--showConsole] [--useEasyPhysics] [--speed N]\n" +
 			"            [--facebook-user NAME] [--twitter-user NAME]\n" +
-			"commands: wait S | screen | send OBJ METHOD [ARG] | type OBJ VALUE | tap X Y | key NAME | quit";
+			"commands: wait S | screen | send OBJ METHOD [ARG] | type OBJ VALUE | tap X Y [TOX TOY [X2 Y2 TOX2 TOY2]] | key NAME | quit";
 
 		public static int Main(string[] args)
 		{

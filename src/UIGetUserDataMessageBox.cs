@@ -16,7 +16,6 @@ public class UIGetUserDataMessageBox : UIMessageBox {
 
     public void OnLogOut() {
         User.instance.Logout();
-        Close();
     }
 
     /// <summary>

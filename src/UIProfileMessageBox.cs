@@ -191,6 +191,10 @@ public class UIProfileMessageBox : UIMessageBox
 					data_changed = false;
 				}
 			}
+			else
+			{
+				data_changed = false;
+			}
 		}
 
 		if (data_changed)

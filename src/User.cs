@@ -1394,11 +1394,11 @@ public class User : MonoBehaviour
 		userVideoRewardCount = 0;
 		userBlocked = false;
 		userItems.Clear();
-		MainMenu.instance.magazine.ClearGoods();
 		SetBetIndex(0);
 		GameController.instance.SetMatchDisconnectReason(MATCH_DISCONNECT_REASON.NONE);
 		if (MainMenu.instance != null)
 		{
+			MainMenu.instance.magazine.ClearGoods();
 			MainMenu.instance.UpdateUserAvatar(null);
 		}
 	}

@@ -2,6 +2,7 @@
 // scene code and driven by the host's commands, as a player types them.
 using System;
 using System.IO;
+using System.Reflection;
 using System.Text;
 using System.Threading;
 using Host;
@@ -41,6 +42,12 @@ namespace Tests
 
 		public Play(string data = null, bool easyPhysics = false, bool showConsole = false, bool showFps = false, string server = null)
 		{
+			// Purchaser keeps the store in statics, which a real run sets up once per process: each
+			// game here starts with them cleared, as a fresh process would.
+			foreach (string field in new[] { "m_StoreController", "m_StoreExtensionProvider" })
+			{
+				typeof(Purchaser).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+			}
 			Data = data ?? Path.Combine(Path.GetTempPath(), "dice-tests", Guid.NewGuid().ToString("N"));
 			Game = new Game(new GameOptions
 			{

@@ -19,6 +19,18 @@ namespace BulletSharp
 
 	public class DefaultCollisionConfiguration : IDisposable
 	{
+		// Stand-in only: true stands for Bullet's native library missing, so the first configuration
+		// throws as Bullet's does (tests set it).
+		public static bool StandInNativeMissing;
+
+		public DefaultCollisionConfiguration()
+		{
+			if (StandInNativeMissing)
+			{
+				throw new DllNotFoundException("Unable to load DLL 'libbulletc'");
+			}
+		}
+
 		public void Dispose()
 		{
 		}

@@ -624,8 +624,8 @@ namespace GameServer
 		}
 
 		/// <summary>A player leaves whatever match they are in (REMOVE_MY_MATCH, end of session, a dropped
-		/// connection). Leaving a running match loses it.</summary>
-		void LeaveMatch(Player p)
+		/// connection, which the leaver later hears as reason 1). Leaving a running match loses it.</summary>
+		void LeaveMatch(Player p, int reason = 4)
 		{
 			Match m = p.match;
 			if (m == null)
@@ -656,7 +656,7 @@ namespace GameServer
 			}
 			else
 			{
-				EndMatch(m, me, 4, 2, Other(m, me));
+				EndMatch(m, me, reason, 2, Other(m, me));
 			}
 		}
 

@@ -456,7 +456,7 @@ namespace GameServer
 			if (p != null && p.connection == c)
 			{
 				p.connection = null;
-				LeaveMatch(p);
+				LeaveMatch(p, 1);
 			}
 		}
 
@@ -580,15 +580,27 @@ namespace GameServer
 				if (p != null && number && verb == "wins")
 				{
 					p.wins = n;
+					int bet;
+					if (w.Length > 3 && int.TryParse(w[3], out bet) && bet >= 0 && bet < 3)
+					{
+						p.weekWins[bet] = n;
+					}
 					return p.userName + " has " + n + " wins";
+				}
+				if (p != null && verb == "drop" && p.connection != null)
+				{
+					Connection c = p.connection;
+					Unbind(c);
+					Task t = c.socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "dropped", CancellationToken.None);
+					return p.userName + "'s connection dropped";
 				}
 				if (p != null && number && verb == "failaccount")
 				{
 					p.failAccountDetails = (int)n;
 					return "the next " + n + " account loads of " + p.userName + " fail";
 				}
-				return "commands: endweek | block LOGIN | unblock LOGIN | unlock LOGIN | credits LOGIN N | wins LOGIN N | "
-					+ "failaccount LOGIN N | newday | players | matches";
+				return "commands: endweek | block LOGIN | unblock LOGIN | unlock LOGIN | credits LOGIN N | wins LOGIN N [BET] | "
+					+ "failaccount LOGIN N | drop LOGIN | newday | players | matches";
 			}
 		}
 

@@ -1,6 +1,7 @@
 // Stand-in for HorizontalScrollSnap from the Unity UI Extensions project: pages laid side by side
 // in the content of the ScrollRect on the same object, one page a screen wide. The game adds and
-// removes the pages; it waits for init before it builds them.
+// removes the pages; it waits for init before it builds them. NextScreen / PreviousScreen (a swipe,
+// or buttons wired to them) snap the next or previous page into the view.
 using UnityEngine;
 
 namespace UnityEngine.UI.Extensions
@@ -8,6 +9,8 @@ namespace UnityEngine.UI.Extensions
 	public class HorizontalScrollSnap : MonoBehaviour
 	{
 		private ScrollRect scrollRect;
+		private int page;
+		private float originX;
 
 		/// <summary>
 		/// Set once the scroll view has been found (in Start).
@@ -20,8 +23,21 @@ namespace UnityEngine.UI.Extensions
 			init = scrollRect != null && scrollRect.content != null;
 			if (init)
 			{
+				originX = scrollRect.content.localPosition.x;
 				DistributePages();
 			}
+		}
+
+		public void NextScreen()
+		{
+			page++;
+			DistributePages();
+		}
+
+		public void PreviousScreen()
+		{
+			page--;
+			DistributePages();
 		}
 
 		public void AddChild(GameObject page)
@@ -52,7 +68,8 @@ namespace UnityEngine.UI.Extensions
 			return scrollRect.content;
 		}
 
-		// Page i sits i screen widths to the right; the content is as wide as all pages together.
+		// Page i sits i screen widths to the right; the content is as wide as all pages together and
+		// shifted left so that the current page (kept within the pages there are) fills the view.
 		private void DistributePages()
 		{
 			RectTransform content = Content() as RectTransform;
@@ -65,6 +82,10 @@ namespace UnityEngine.UI.Extensions
 			Vector2 size = content.sizeDelta;
 			size.x = content.childCount * width;
 			content.sizeDelta = size;
+			page = Mathf.Clamp(page, 0, Mathf.Max(0, content.childCount - 1));
+			Vector3 at = content.localPosition;
+			at.x = originX - page * width;
+			content.localPosition = at;
 		}
 	}
 }

@@ -62,7 +62,9 @@ namespace UnityEngine.UI
 		public static bool Press(Button b)
 		{
 			if (!CanPress(b)) return false;
-			b.onClick.Invoke();
+			// As Unity's event system does, an exception in a handler is logged and the game goes on.
+			try { b.onClick.Invoke(); }
+			catch (Exception e) { Debug.LogException(e); }
 			return true;
 		}
 
