@@ -55,6 +55,11 @@ namespace Host
 			EngineHost.DataPath = Path.GetFullPath(options.DataPath);
 			Directory.CreateDirectory(EngineHost.DataPath);
 			GameSparks.Core.GS.ServerAddress = options.Server;
+			// The social networks' picture servers are served by the game server stand-in's /photo/.
+			foreach (string host in new[] { "graph.facebook.com", "res.cloudinary.com" })
+			{
+				WWW.Redirects[host] = "http://" + options.Server + "/photo/" + host;
+			}
 			if (options.FacebookUser != null)
 			{
 				Facebook.Unity.FB.StandInUser = options.FacebookUser;

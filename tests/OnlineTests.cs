@@ -218,31 +218,31 @@ namespace Tests
 				// Another match needs both players.
 				Press(c => p.Do(c), "matchResult/Restart");
 				p.Do("wait 2");
-				Assert.Contains("x1 pool 10", Play.Server.Operator("matches"));
+				Assert.Contains(" x1 pool 10 ", MatchOf(a));
 				Press(c => q.Do(c), "matchResult/Restart");
 				q.Do("wait 2");
 				p.Do("wait 2");
-				Assert.Contains("x2 pool 20", Play.Server.Operator("matches"));
+				Assert.Contains(" x2 pool 20 ", MatchOf(a));
 			}
 		}
 
 		[Fact]
 		public void AFinderThatNeverConfirmsLeavesTheOwnerToSearchAgain()
 		{
-			string a = Play.NewLogin("onG"), found;
+			string a = Play.NewLogin("onG"), b = Play.NewLogin("onH"), found;
 			using (Play p = new Play())
 			{
 				using (Second q = new Second())
 				{
-					string mark = q.Start(Array.ConvertAll(SignUp, c => string.Format(c, Play.NewLogin("onH"))));
+					string mark = q.Start(Array.ConvertAll(SignUp, c => string.Format(c, b)));
 					p.SignUp(a);
 					p.WaitFor("button mainMenu/Play");
 					p.Do("send mainMenu/Play OnClick", "wait 1", "send play/Play OnClick", "wait 1");
 					q.End(mark);
-					Console.WriteLine("DBG " + q.Do("send play/Play OnClick", "screen"));
+					q.Do("send play/Play OnClick");
 					for (int i = 0; i < 15 && !MatchOf(a).Contains(" Found "); i++)
 					{
-						Console.WriteLine("DBG " + q.Do("wait 0.1"));
+						q.Do("wait 0.1");
 					}
 					found = MatchOf(a);
 					Assert.Contains(" Found ", found);

@@ -22,6 +22,12 @@ namespace UnityEngine
 
 		public string url { get; private set; }
 
+		/// <summary>
+		/// Stand-in setting: outside hosts this machine cannot reach (the social networks' picture
+		/// servers), each pointed at a local URL prefix that takes the path in their place.
+		/// </summary>
+		public static readonly Dictionary<string, string> Redirects = new Dictionary<string, string>();
+
 		public WWW(string url) : this(url, null, null)
 		{
 		}
@@ -41,6 +47,11 @@ namespace UnityEngine
 			try
 			{
 				Uri uri = new Uri(address);
+				string local;
+				if (Redirects.TryGetValue(uri.Host, out local))
+				{
+					uri = new Uri(local + uri.PathAndQuery);
+				}
 				if (uri.IsFile)
 				{
 					body = File.ReadAllBytes(uri.LocalPath);
