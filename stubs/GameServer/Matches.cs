@@ -13,7 +13,7 @@ namespace GameServer
 {
 	public partial class Server
 	{
-		const int MinApiVersion = 1;
+		int minApiVersion = 1;
 		const int SearchMinTime = 15;
 		const int SearchMaxTime = 30;
 		const double OpponentIdleSeconds = 60;
@@ -59,6 +59,7 @@ namespace GameServer
 		}
 
 		readonly Dictionary<string, Match> matches = new Dictionary<string, Match>();
+		readonly Dictionary<Player, int[]> fixedDice = new Dictionary<Player, int[]>();
 		// Why a match ended, for each of its players: the reason a late request hears.
 		readonly Dictionary<string, Dictionary<string, int>> endedMatches = new Dictionary<string, Dictionary<string, int>>();
 
@@ -138,7 +139,7 @@ namespace GameServer
 			{
 				return Flag("notEnoughMoney");
 			}
-			if (version < MinApiVersion)
+			if (version < minApiVersion)
 			{
 				return Flag("invalidVersion");
 			}
@@ -407,10 +408,10 @@ namespace GameServer
 			Side other = Other(m, me);
 			if (me.state == 1)
 			{
-				FirstThrow(me);
+				FirstThrow(me, me);
 				if (m.fast && other.state == 1)
 				{
-					FirstThrow(other);
+					FirstThrow(other, me);
 				}
 				PushOther(m, me, "OPPONENT_UPDATE_STATE");
 			}
@@ -429,11 +430,14 @@ namespace GameServer
 			return With("matchData", MatchData(m));
 		}
 
-		void FirstThrow(Side s)
+		/// <summary>s throws all five dice: at random, or as the operator's "dice" command fixed them for thrower.</summary>
+		void FirstThrow(Side s, Side thrower)
 		{
+			int[] dice = thrower.player != null && fixedDice.ContainsKey(thrower.player) ? fixedDice[thrower.player] : null;
+			int from = s == thrower ? 0 : 5;
 			for (int i = 0; i < 5; i++)
 			{
-				s.dices[i] = random.Next(1, 7);
+				s.dices[i] = dice != null && dice.Length > from ? dice[from + i] : random.Next(1, 7);
 				s.rethrowGen[i] = random.Next(1, 7);
 				s.rethrow[i] = 0;
 			}
@@ -491,6 +495,15 @@ namespace GameServer
 			}
 			s.score = value;
 			s.scoreTextId = category;
+		}
+
+		/// <summary>A hand's score and its category (0 none, 1 pair ... 8 five of a kind), as a match scores it.</summary>
+		public static int HandScore(int[] hand, out int category)
+		{
+			Side s = new Side();
+			Score(s, hand);
+			category = s.scoreTextId;
+			return s.score;
 		}
 
 		JsonObject PlayDiceThrow(Player p, string matchId)

@@ -527,6 +527,10 @@ namespace GameServer
 				Player p = w.Length > 1 ? FindByLogin(w[1]) : null;
 				long n = 0;
 				bool number = w.Length > 2 && long.TryParse(w[2], out n);
+				if (verb == "minversion" && w.Length > 1 && int.TryParse(w[1], out minApiVersion))
+				{
+					return "the minimum api version is " + minApiVersion;
+				}
 				if (w.Length > 1 && p == null)
 				{
 					return "no such player: " + w[1];
@@ -594,13 +598,25 @@ namespace GameServer
 					Task t = c.socket.CloseOutputAsync(WebSocketCloseStatus.NormalClosure, "dropped", CancellationToken.None);
 					return p.userName + "'s connection dropped";
 				}
+				if (p != null && verb == "dice")
+				{
+					// Stand-in only: every first throw of the player (and of the bot facing them) shows these values
+					// (none: random again).
+					fixedDice.Remove(p);
+					string faces = string.Join(string.Empty, w, 2, w.Length - 2);
+					if (number && faces.Length % 5 == 0)
+					{
+						fixedDice[p] = Array.ConvertAll(faces.ToCharArray(), c => Math.Max(1, Math.Min(6, c - '0')));
+					}
+					return p.userName + " throws " + (fixedDice.ContainsKey(p) ? faces : "at random");
+				}
 				if (p != null && number && verb == "failaccount")
 				{
 					p.failAccountDetails = (int)n;
 					return "the next " + n + " account loads of " + p.userName + " fail";
 				}
 				return "commands: endweek | block LOGIN | unblock LOGIN | unlock LOGIN | credits LOGIN N | wins LOGIN N [BET] | "
-					+ "failaccount LOGIN N | drop LOGIN | newday | players | matches";
+					+ "failaccount LOGIN N | drop LOGIN | newday | players | matches | minversion N | dice LOGIN [12345 [BOT]]";
 			}
 		}
 
