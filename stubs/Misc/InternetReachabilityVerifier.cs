@@ -20,7 +20,7 @@ public class InternetReachabilityVerifier : MonoBehaviour
 	}
 
 	private const int CheckIntervalMs = 250;
-	private const int ConnectTimeoutMs = 1000;
+	private const int ConnectTimeoutMs = 5000;
 
 	private static InternetReachabilityVerifier instance;
 
