@@ -21,6 +21,7 @@ namespace Host
 			mc.onMainMenu = true;
 			mc.tracks = new AudioClip[] { B.Clip("MenuTrack", 120f) };
 			music.GetComponent<AudioSource>().loop = true;
+			music.GetComponent<AudioSource>().clip = mc.tracks[0];
 
 			// MainMenu wakes before the tabs (the about tab reads MainMenu.instance in its Init).
 			RectTransform canvas = B.Canvas("MainMenu");

@@ -11,13 +11,14 @@ public class UILockScreen : MonoBehaviour {
     private void Awake() {
         instance = this;
 
-        // The first GraphicRaycaster found in the scene is the only one toggled; other canvases
-        // keep taking input.
         graphicRaycaster = FindObjectOfType<GraphicRaycaster>();
     }
 
     public void EnableInput(bool state) {
         graphicRaycaster.enabled = state;
+        // Every canvas that takes input is locked.
+        foreach (GraphicRaycaster raycaster in FindObjectsOfType<GraphicRaycaster>())
+            raycaster.enabled = state;
     }
 
     /// <summary>

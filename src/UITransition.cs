@@ -225,4 +225,12 @@ public class UITransition : MonoBehaviour
     {
         showTime = 0.0f;
     }
+
+    /// <summary>
+    /// A fade cut off by switching the object off is not left running for the next show.
+    /// </summary>
+    private void OnDisable()
+    {
+        Stop();
+    }
 }

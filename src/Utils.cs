@@ -72,7 +72,7 @@ public static class Utils
 	/// <summary>
 	/// Store page opened by RateUs.
 	/// </summary>
-	public const string STORE_URL = "https://play.google.com/store/apps/details?id=com.example.bediced";
+	public const string STORE_URL = "https://play.google.com/store/apps/details?id=com.example.dice";
 
 	/// <summary>
 	/// Dice goods codes in the order of LevelController.dicePrefab and MainMenu.dicesImages. Index

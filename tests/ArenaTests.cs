@@ -262,6 +262,25 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ClosedPhraseSelectorTakesNoTaps()
+		{
+			using (Play p = Arena())
+			{
+				p.Do("tap 70 640", "wait 1", "tap 482 320", "wait 1");
+				Assert.DoesNotContain("ChatSelector", p.Do("tap 300 297", "wait 0.5"));
+				Assert.DoesNotContain("Chat1/Text", p.Screen());
+
+				p.Do("send ArenaUI/Throw OnClick");
+				p.WaitFor("Select the dice to rethrow", 60);
+				List<Dice> dice = Side(true).GetDices();
+				Vector3 s = ScreenPoint(dice[0]);
+				Assert.DoesNotContain("ChatSelector", p.Do(string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1}", s.x, s.y), "wait 0.5"));
+				Assert.True(dice[0].IsSelected());
+				Assert.DoesNotContain("Chat1/Text", p.Screen());
+			}
+		}
+
+		[Fact]
 		public void ArenaDebugComponentsRunInTheArena()
 		{
 			using (Play p = Arena())

@@ -175,6 +175,27 @@ namespace Tests
 		}
 
 		[Fact]
+		public void ASecondMatchShowsItsResultBoxes()
+		{
+			using (Play p = new Play())
+			{
+				string login = Play.NewLogin("again");
+				FastMatch(p, login, "66666 12346");
+				ThrowAndSkip(p, "roundResult/Continue");
+				p.Do("send roundResult/Continue OnClick");
+				ThrowAndSkip(p, "matchResult/Exit");
+				p.Do("send matchResult/Exit OnClick");
+				p.WaitFor("mainMenu/credits");
+				Op("dice " + login + " 66666 12346");
+				p.Do("send mainMenu/Play OnClick", "wait 1", "send play/Play OnClick");
+				p.WaitFor("button ArenaUI/Throw", 60);
+				ThrowAndSkip(p, "roundResult/Continue");
+				p.Do("send roundResult/Continue OnClick");
+				ThrowAndSkip(p, "matchResult/Exit");
+			}
+		}
+
+		[Fact]
 		public void LeavingMidMatchByEscapeCountsAsALoss()
 		{
 			using (Play p = new Play())

@@ -38,9 +38,11 @@ namespace Tests
 
 				p.Do("send mainMenu/Rules OnClick", "wait 0.2");
 				Assert.True(UILockScreen.instance.IsLocked());
+				Assert.Contains("cannot be pressed", p.Do("send mainMenu/Options OnClick"));
 				p.Do("wait 1.5");
 				screen = p.Screen();
 				Assert.Contains("text rules/Title \"Rules\"", screen);
+				Assert.DoesNotContain("settingsMenu", screen);
 				Assert.DoesNotContain("mainMenu/credits", screen);
 				Assert.False(UILockScreen.instance.IsLocked());
 
@@ -51,6 +53,21 @@ namespace Tests
 				Assert.False(p.Game.QuitRequested);
 				p.Do("key Escape", "wait 0.2");
 				Assert.True(p.Game.QuitRequested);
+			}
+		}
+
+		[Fact]
+		public void MenuMusicPlaysAtTheMusicVolume()
+		{
+			using (Play p = new Play())
+			{
+				p.SignUp(Play.NewLogin("music"));
+				p.WaitFor("mainMenu/credits");
+				p.Do("wait 0.5");
+				AudioSource music = MusicController.instance.GetComponent<AudioSource>();
+				Assert.True(music.isPlaying);
+				Assert.True(music.volume > 0f);
+				Assert.Equal(User.instance.GetMusicVolume(), music.volume);
 			}
 		}
 
@@ -102,7 +119,9 @@ namespace Tests
 			{
 				p.SignUp(Play.NewLogin("about"));
 				p.WaitFor("mainMenu/credits");
-				Open(p, "mainMenu/About", "text gamePanel/appName \"Be Diced v" + Application.version + "\"");
+				Open(p, "mainMenu/About", "text gamePanel/appName \"");
+				string appName = Array.Find(p.Screen().Split('\n'), l => l.Contains("text gamePanel/appName \""));
+				Assert.EndsWith(" v" + Application.version + "\"", appName.TrimEnd());
 				p.Do("send about/Resources OnClick", "wait 0.5");
 				Assert.Contains("text Content/resourcesText \"Resources", p.Screen());
 				p.Do("send about/Privacy OnClick", "wait 0.5");

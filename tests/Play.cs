@@ -86,11 +86,12 @@ namespace Tests
 			return Game.Screen();
 		}
 
-		/// <summary>Waits (in game time, up to limit seconds) until the screen shows the text.</summary>
+		/// <summary>Waits (in game time, up to limit seconds) until the screen shows the text and takes input, as a
+		/// player waits for a fade to end.</summary>
 		public string WaitFor(string text, float limit = 30)
 		{
 			string screen = Screen();
-			for (float t = 0; t < limit && !screen.Contains(text); t += 0.5f)
+			for (float t = 0; t < limit && (!screen.Contains(text) || screen.StartsWith("(input locked)")); t += 0.5f)
 			{
 				Game.Wait(0.5f);
 				screen = Screen();

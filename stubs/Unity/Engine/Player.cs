@@ -131,7 +131,7 @@ namespace UnityEngine
 
 		// The settable ones are stand-in settings (Unity reads them from the build).
 		public static string version { get; set; } = "1.0";
-		public static string productName { get; set; } = "Be Diced";
+		public static string productName { get; set; } = "Dice";
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 		public static bool isMobilePlatform { get { return platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer; } }
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;

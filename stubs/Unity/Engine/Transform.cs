@@ -199,7 +199,7 @@ namespace UnityEngine
 		}
 		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
 		{
-			if (rect == null) return false;
+			if (rect == null || rect.lossyScale.x == 0f || rect.lossyScale.y == 0f) return false;
 			Vector3 p = rect.InverseTransformPoint(new Vector3(screenPoint.x, screenPoint.y, rect.position.z));
 			Rect r = rect.rect;
 			return p.x >= r.xMin && p.x <= r.xMax && p.y >= r.yMin && p.y <= r.yMax;
