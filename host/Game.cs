@@ -329,6 +329,10 @@ namespace Host
 				{
 					UIStandIn.PointerUp(t[0].position);
 				}
+				else
+				{
+					UIStandIn.PointerMove(t[0].position);
+				}
 				Step();
 			}
 			return hit != null ? "tapped " + Name(hit) : string.Empty;

@@ -158,7 +158,7 @@ namespace Host
 			Transform r = t.transform;
 			// The pages go side by side in the content of a snapping scroll view; cells are laid out
 			// from each page's centre, so a page one cell big puts the 3 x 2 grid in the view's middle.
-			RectTransform scroll = B.UI("Pages", r, 0, -10, 900, 620, typeof(Image), typeof(ScrollRect), typeof(HorizontalScrollSnap));
+			RectTransform scroll = B.UI("Pages", r, 0, -10, 900, 620, typeof(Image), typeof(RectMask2D), typeof(ScrollRect), typeof(HorizontalScrollSnap));
 			RectTransform content = B.UI("Content", scroll, 0, 0, 900, 620);
 			scroll.GetComponent<ScrollRect>().content = content;
 			t.content = content;

@@ -69,6 +69,21 @@ namespace Tests
 		}
 
 		[Fact]
+		public void SwipeBringsTheSecondPageWithTheGoldenDiceIntoView()
+		{
+			string login;
+			using (Play p = SignedUp(out login, "swipe"))
+			{
+				OpenMagazine(p);
+				p.Do("tap 900 400 200 400", "wait 0.5");
+				string screen = p.Screen();
+				Assert.Contains("Cell(Clone)#8 \"Golden dice / 1.99 USD\"", screen);
+				Assert.Contains("Cell(Clone)#9 \"Colored dice / 1500 Cr\"", screen);
+				Assert.DoesNotContain("Ruby", screen);
+			}
+		}
+
+		[Fact]
 		public void PaidGoldenDiceGoesThroughTheServerToTheWorkshop()
 		{
 			string login;

@@ -1,12 +1,14 @@
 // Stand-in for HorizontalScrollSnap from the Unity UI Extensions project: pages laid side by side
 // in the content of the ScrollRect on the same object, one page a screen wide. The game adds and
 // removes the pages; it waits for init before it builds them. NextScreen / PreviousScreen (a swipe,
-// or buttons wired to them) snap the next or previous page into the view.
+// or buttons wired to them) snap the next or previous page into the view: a drag over the view, more
+// across than up or down, to the left brings the next page, to the right the previous.
 using UnityEngine;
+using UnityEngine.EventSystems;
 
 namespace UnityEngine.UI.Extensions
 {
-	public class HorizontalScrollSnap : MonoBehaviour
+	public class HorizontalScrollSnap : MonoBehaviour, IDragHandler, IEndDragHandler
 	{
 		private ScrollRect scrollRect;
 		private int page;
@@ -38,6 +40,24 @@ namespace UnityEngine.UI.Extensions
 		{
 			page--;
 			DistributePages();
+		}
+
+		// Makes the view the drag's handler; the page turns when the drag ends.
+		public void OnDrag(PointerEventData eventData)
+		{
+		}
+
+		public void OnEndDrag(PointerEventData eventData)
+		{
+			Vector2 moved = eventData.position - eventData.pressPosition;
+			if (moved.x < -Mathf.Abs(moved.y))
+			{
+				NextScreen();
+			}
+			else if (moved.x > Mathf.Abs(moved.y))
+			{
+				PreviousScreen();
+			}
 		}
 
 		public void AddChild(GameObject page)

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine: UnityEngine.EventSystems (UIBehaviour, EventSystem, BaseRaycaster, pointer event
-// data and handler interfaces). There is no input module: the host delivers a tap through UnityEngine.UI.UIStandIn.Tap,
-// which raycasts the UI and sends the pointer events the way Unity's input module does.
+// data and handler interfaces). There is no input module: the host delivers taps and drags through UnityEngine.UI.UIStandIn,
+// which raycasts the UI and sends the pointer and drag events the way Unity's input module does.
 using System;
 using System.Collections.Generic;
 
@@ -61,12 +61,16 @@ namespace UnityEngine.EventSystems
 		public GameObject pointerPress { get; set; }
 		public GameObject rawPointerPress { get; set; }
 		public GameObject pointerEnter { get; set; }
+		public GameObject pointerDrag { get; set; }
+		public bool dragging { get; set; }
 	}
 
 	public interface IEventSystemHandler { }
 	public interface IPointerDownHandler : IEventSystemHandler { void OnPointerDown(PointerEventData eventData); }
 	public interface IPointerUpHandler : IEventSystemHandler { void OnPointerUp(PointerEventData eventData); }
 	public interface IPointerClickHandler : IEventSystemHandler { void OnPointerClick(PointerEventData eventData); }
+	public interface IDragHandler : IEventSystemHandler { void OnDrag(PointerEventData eventData); }
+	public interface IEndDragHandler : IEventSystemHandler { void OnEndDrag(PointerEventData eventData); }
 
 	public static class ExecuteEvents
 	{
@@ -117,5 +121,7 @@ namespace UnityEngine.EventSystems
 		public static readonly EventFunction<IPointerDownHandler> pointerDownHandler = (h, d) => h.OnPointerDown((PointerEventData)d);
 		public static readonly EventFunction<IPointerUpHandler> pointerUpHandler = (h, d) => h.OnPointerUp((PointerEventData)d);
 		public static readonly EventFunction<IPointerClickHandler> pointerClickHandler = (h, d) => h.OnPointerClick((PointerEventData)d);
+		public static readonly EventFunction<IDragHandler> dragHandler = (h, d) => h.OnDrag((PointerEventData)d);
+		public static readonly EventFunction<IEndDragHandler> endDragHandler = (h, d) => h.OnEndDrag((PointerEventData)d);
 	}
 }

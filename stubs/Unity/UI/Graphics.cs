@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: the UI's drawn parts (Canvas, CanvasGroup, Graphic, Text, Image, GraphicRaycaster).
+// Stand-in for the Unity engine: the UI's drawn parts (Canvas, CanvasGroup, Graphic, Text, Image, RectMask2D, GraphicRaycaster).
 // Nothing is rendered: the host reads what they hold (UnityEngine.UI.UIStandIn says what is visible).
 using UnityEngine.EventSystems;
 
@@ -69,6 +69,13 @@ namespace UnityEngine.UI
 		public Sprite sprite { get { return m_Sprite; } set { m_Sprite = value; } }
 		// The sprite shown: the override when one is set, else sprite.
 		public Sprite overrideSprite { get { return m_OverrideSprite == null ? m_Sprite : m_OverrideSprite; } set { m_OverrideSprite = value; } }
+	}
+
+	// Clips the Graphics below it to its rect: those wholly outside it are not drawn.
+	[RequireComponent(typeof(RectTransform))]
+	public class RectMask2D : UIBehaviour
+	{
+		public RectTransform rectTransform { get { return transform as RectTransform; } }
 	}
 
 	// Lets taps reach the Graphics of its Canvas; disabled, it blocks them all (UILockScreen).

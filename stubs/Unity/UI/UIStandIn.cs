@@ -35,12 +35,27 @@ namespace UnityEngine.UI
 			return a;
 		}
 
-		// Drawn and not transparent: active and enabled, under an enabled Canvas, alpha (with the CanvasGroups) above 0.
+		// Drawn and not transparent: active and enabled, under an enabled Canvas, alpha (with the CanvasGroups) above 0,
+		// not wholly outside an active RectMask2D above it.
 		public static bool IsVisible(Graphic g)
 		{
 			if (g == null || !g.IsActive()) return false;
 			Canvas c = g.canvas;
-			return c != null && c.isActiveAndEnabled && Alpha(g) > 0;
+			return c != null && c.isActiveAndEnabled && Alpha(g) > 0 && !Clipped(g);
+		}
+
+		static bool Clipped(Graphic g)
+		{
+			Vector3[] m = new Vector3[4], r = new Vector3[4];
+			g.rectTransform.GetWorldCorners(r);
+			for (Transform t = g.transform.parent; t != null; t = t.parent)
+			{
+				RectMask2D mask = t.GetComponent<RectMask2D>();
+				if (mask == null || !mask.IsActive()) continue;
+				mask.rectTransform.GetWorldCorners(m);
+				if (r[2].x <= m[0].x || m[2].x <= r[0].x || r[2].y <= m[0].y || m[2].y <= r[0].y) return true;
+			}
+			return false;
 		}
 
 		// Taps reach it: the nearest GraphicRaycaster above it is active and enabled and no CanvasGroup blocks raycasts.
@@ -131,11 +146,33 @@ namespace UnityEngine.UI
 			ed.rawPointerPress = ed.pointerEnter = go;
 			GameObject press = ExecuteEvents.ExecuteHierarchy(go, ed, ExecuteEvents.pointerDownHandler);
 			ed.pointerPress = press != null ? press : ExecuteEvents.GetEventHandler<IPointerClickHandler>(go);
+			ed.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(go);
 			return go;
 		}
 
+		// The same pointer moving to a screen point: 10 pixels from the press (EventSystem.pixelDragThreshold) a drag of
+		// the first object, from the hit one up, that handles drags starts (the pressed object, if another, gets
+		// OnPointerUp and no click); then OnDrag on each move.
+		public static void PointerMove(Vector2 screenPoint, int pointerId = 0)
+		{
+			PointerEventData ed;
+			if (!pressed.TryGetValue(pointerId, out ed) || ed.pointerDrag == null) return;
+			ed.delta = screenPoint - ed.position;
+			ed.position = screenPoint;
+			if (!ed.dragging && (screenPoint - ed.pressPosition).sqrMagnitude >= 100)
+			{
+				ed.dragging = true;
+				if (ed.pointerPress != ed.pointerDrag)
+				{
+					ExecuteEvents.Execute(ed.pointerPress, ed, ExecuteEvents.pointerUpHandler);
+					ed.pointerPress = null;
+				}
+			}
+			if (ed.dragging) ExecuteEvents.Execute(ed.pointerDrag, ed, ExecuteEvents.dragHandler);
+		}
+
 		// The same pointer going up at a screen point: OnPointerUp to the pressed object, then OnPointerClick when the
-		// click handler under the point now is that same object. Returns the object hit now, or null.
+		// click handler under the point now is that same object; OnEndDrag ends a drag. Returns the object hit now, or null.
 		public static GameObject PointerUp(Vector2 screenPoint, int pointerId = 0)
 		{
 			PointerEventData ed;
@@ -150,6 +187,7 @@ namespace UnityEngine.UI
 				if (go != null && ExecuteEvents.GetEventHandler<IPointerClickHandler>(go) == ed.pointerPress)
 					ExecuteEvents.Execute(ed.pointerPress, ed, ExecuteEvents.pointerClickHandler);
 			}
+			if (ed.dragging) ExecuteEvents.Execute(ed.pointerDrag, ed, ExecuteEvents.endDragHandler);
 			return go;
 		}
 
