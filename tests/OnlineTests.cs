@@ -271,6 +271,36 @@ namespace Tests
 		}
 
 		[Fact]
+		public void APlayerWaitingOnTheRoundResultPast90SecondsIsNotTimedOut()
+		{
+			using (Play p = new Play())
+			using (Second q = new Second())
+			{
+				Matched(p, q, Play.NewLogin("onI"), Play.NewLogin("onJ"));
+				string s1 = p.Screen(), s2 = string.Empty;
+				// Both play round 1 up to its result box.
+				for (int i = 0; i < 100 && !(s1.Contains("roundResult/Continue") && s2.Contains("roundResult/Continue")); i++)
+				{
+					Act(c => p.Do(c), s1.Replace("roundResult/Continue", ""));
+					Act(c => q.Do(c), s2.Replace("roundResult/Continue", ""));
+					s2 = Both(p, q);
+					s1 = p.Screen();
+				}
+				// The second game, whose move starts round 2, goes on and waits; the first leaves its box open.
+				Press(c => q.Do(c), "roundResult/Continue");
+				string mark = q.Start("wait 100", "screen");
+				p.Do("wait 100");
+				Assert.DoesNotContain("You win!", q.End(mark) + p.Screen());
+				Press(c => p.Do(c), "roundResult/Continue");
+				for (int i = 0; i < 20 && !s2.Contains("button ArenaUI/Throw"); i++)
+				{
+					s2 = Both(p, q);
+				}
+				Assert.Contains("button ArenaUI/Throw", s2);
+			}
+		}
+
+		[Fact]
 		public void ADroppedConnectionEndsTheMatchOnBothSides()
 		{
 			string a = Play.NewLogin("onE");

@@ -724,7 +724,7 @@ namespace GameServer
 			return new JsonObject();
 		}
 
-		/// <summary>The opponent went quiet: gone or idle too long loses the match.</summary>
+		/// <summary>The opponent's connection dropped or went silent (a running game keeps it alive): the opponent loses the match.</summary>
 		JsonObject CheckOpponentConnection(Player p, string matchId)
 		{
 			Match m = Playing(p, matchId);

@@ -3,7 +3,8 @@
 // Wire protocol: a WebSocket at /ws carries JSON text messages. The client opens with
 // {"@class":".Connect","authToken":T} and hears {"@class":".Connected","userId":ID} (empty when signed
 // out); then requests {"@class":".XxxRequest","requestId":N,...} get one reply with the same requestId
-// ({"error":{...}} on failure, "scriptData" for cloud code answers); pushes are
+// ({"error":{...}} on failure, "scriptData" for cloud code answers); a running game's
+// {"@class":".KeepAlive"} gets none, it only shows the player is there; pushes are
 // {"@class":".ScriptMessage","extCode":C,"data":{...}} and {"@class":".UploadCompleteMessage",...}.
 // Plain HTTP on the same port: POST /upload/KEY (multipart, field "file"), GET /download/ID,
 // GET /operator?cmd=COMMAND, and GET /photo/NAME (a generated picture standing in for a social
@@ -333,6 +334,10 @@ namespace GameServer
 			if (type == ".Logout")
 			{
 				Unbind(c);
+				return;
+			}
+			if (type == ".KeepAlive")
+			{
 				return;
 			}
 			JsonObject response = new JsonObject();

@@ -1,7 +1,8 @@
 // Stand-in for the GameSparks client SDK (GameSparks.Core.GS): the connection to the game server
 // stand-in. A network thread connects (and reconnects) over a loopback WebSocket and queues replies
 // and pushed messages; they are handed to the game on its own thread at the start of each frame
-// (EngineHost.FrameStarted), never inside Send. The session (auth token, player id) is kept in
+// (EngineHost.FrameStarted), never inside Send. While the game runs frames it keeps its connection
+// alive (a keep-alive every few seconds of game time). The session (auth token, player id) is kept in
 // PlayerPrefs, so a separate EngineHost.DataPath is a separate player.
 using System;
 using System.Collections.Concurrent;
@@ -24,6 +25,7 @@ namespace GameSparks.Core
 		const string TokenKey = "GameSparks.AuthToken";
 		const string UserIdKey = "GameSparks.UserId";
 		const double TimeoutSeconds = 10;
+		const double KeepAliveSeconds = 10;
 
 		class Pending
 		{
@@ -50,6 +52,7 @@ namespace GameSparks.Core
 		static readonly Dictionary<string, Pending> pending = new Dictionary<string, Pending>();
 		static readonly Stopwatch clock = Stopwatch.StartNew();
 		static int nextRequestId;
+		static double sinceKeepAlive;
 		static bool available;
 		static string userId = string.Empty;
 		static bool authNotifyPending;
@@ -190,6 +193,12 @@ namespace GameSparks.Core
 				reply["error"] = error;
 				reply["requestId"] = id;
 				Call(() => p.callback(new GSData(reply)));
+			}
+			sinceKeepAlive += Time.unscaledDeltaTime;
+			if (sinceKeepAlive >= KeepAliveSeconds && available)
+			{
+				sinceKeepAlive = 0;
+				Enqueue("{\"@class\":\".KeepAlive\"}");
 			}
 			if (authNotifyPending && authenticated != null && available)
 			{
