@@ -229,6 +229,16 @@ namespace Tests
 				{
 					typeof(LevelController).GetField(flag, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(LevelController.instance, false);
 				}
+				// The bot's words are heard from here on, each frame.
+				HashSet<string> said = new HashSet<string>();
+				System.Action listen = () =>
+				{
+					if (LevelController.instance != null && LevelController.instance.player2ChatControl.gameObject.activeInHierarchy)
+					{
+						said.Add(LevelController.instance.player2ChatControl.chatText.text);
+					}
+				};
+				EngineHost.FrameStarted += listen;
 				p.WaitFor("button ArenaUI/Throw");
 				p.Do("send Player1/Avatar OnClick", "wait 1");
 				List<int> chatter = User.instance.GetChatterList();
@@ -238,16 +248,8 @@ namespace Tests
 				Assert.Equal("", p.Do("send Phrase2 OnClick", "wait 1.5"));
 				Assert.Contains("Chat1/Text \"" + LocalizationController.GetText("Chatter." + chatter[1]) + "\"", p.Screen());
 				// Five of a kind against the bot's nothing: the bot reacts to its bad result.
-				p.Do("send Throw OnClick");
-				HashSet<string> said = new HashSet<string>();
-				for (float t = 0; t < 55; t += 0.5f)
-				{
-					p.Game.Wait(0.5f);
-					if (LevelController.instance.player2ChatControl.gameObject.activeInHierarchy)
-					{
-						said.Add(LevelController.instance.player2ChatControl.chatText.text);
-					}
-				}
+				p.Do("send Throw OnClick", "wait 55");
+				EngineHost.FrameStarted -= listen;
 				Assert.Contains(said, s => Words(1, 6, 7).Contains(s));
 				Assert.Contains(said, s => Words(2, 3, 17, 10, 13).Contains(s));
 				Assert.Contains(said, s => Words(4, 11, 14, 15, 18, 24).Contains(s));
