@@ -49,15 +49,17 @@ namespace Tests
 		}
 
 		[Fact]
-		public void SecondPageHoldsTheGoldenDiceWhichTheUnpaidStoreDoesNotSell()
+		public void ADragBringsTheSecondPageWhoseGoldenDiceTheUnpaidStoreDoesNotSell()
 		{
 			string login;
 			using (Play p = SignedUp(out login, "gold"))
 			{
 				OpenMagazine(p);
-				p.Do("send magazine/Pages NextScreen", "wait 0.5");
+				// A drag to the left brings the second page into view.
+				p.Do("tap 900 400 200 400", "wait 0.5");
 				string screen = p.Screen();
 				Assert.Contains("Cell(Clone)#8 \"Golden dice / 1.99 USD\"", screen);
+				Assert.Contains("Cell(Clone)#9 \"Colored dice / 1500 Cr\"", screen);
 				Assert.DoesNotContain("Ruby", screen);
 
 				p.Do("send Cell(Clone)#8 OnClick", "wait 1", "send buyItem/Buy OnClick", "wait 0.2");
@@ -65,21 +67,6 @@ namespace Tests
 				p.WaitFor("normal/Message \"Purchase error: The payment was declined\"");
 				Assert.True(((UIBuyItemMessageBox)UIMessageBoxController.instance.buyItem).buyButton.interactable);
 				Assert.False(User.instance.IsUserHaveItem("GOLDEN_DICE"));
-			}
-		}
-
-		[Fact]
-		public void SwipeBringsTheSecondPageWithTheGoldenDiceIntoView()
-		{
-			string login;
-			using (Play p = SignedUp(out login, "swipe"))
-			{
-				OpenMagazine(p);
-				p.Do("tap 900 400 200 400", "wait 0.5");
-				string screen = p.Screen();
-				Assert.Contains("Cell(Clone)#8 \"Golden dice / 1.99 USD\"", screen);
-				Assert.Contains("Cell(Clone)#9 \"Colored dice / 1500 Cr\"", screen);
-				Assert.DoesNotContain("Ruby", screen);
 			}
 		}
 
