@@ -46,9 +46,6 @@ namespace Host
 		public Game(GameOptions opts)
 		{
 			options = opts ?? new GameOptions();
-			// The game reads numbers (the physics recordings) with Convert.ToSingle: written with '.'.
-			CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
-			CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 			EngineHost.Reset();
 			B.Reset();
 			EngineHost.ResourcesPath = options.ResourcesPath ?? Path.Combine(AppContext.BaseDirectory, "Resources");

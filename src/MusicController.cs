@@ -78,8 +78,8 @@ public class MusicController : MonoBehaviour
 		for(int i = 1; i < tracks.Length; i++)
 			shuffleList.Add(i);
 
-		// loopList is refilled only when there are at least two tracks.
-		if (tracks.Length > 1)
+		// loopList is refilled whenever there is a track; a single track repeats.
+		if (tracks.Length > 0)
 		{
 			int index = -1;
 			int value = -1;

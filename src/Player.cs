@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 using BulletSharp;
 using CodeStage.AntiCheat.ObscuredTypes;
@@ -16,7 +17,8 @@ public class Player : MonoBehaviour
 
 	/// <summary>
 	/// Static counter: every CreateDiceWithType call takes the current value as the dice layer and
-	/// then increments it, so each player's dice get their own layer.
+	/// then increments it, so each player's dice get their own layer; Unload sets it back for the
+	/// next game.
 	/// </summary>
 	static int	playerLayer = 8; // сдвиг в каждой игре
 
@@ -34,6 +36,7 @@ public class Player : MonoBehaviour
 	List<Quaternion> diceRot = new List<Quaternion>(); // поворот костей
 
 	List<RigidBody> fallRigidBodies;
+	CollisionShape collisionShape;
 
 	float timeLeftFromLastUpdate;
 
@@ -374,7 +377,7 @@ public class Player : MonoBehaviour
 		DiscreteDynamicsWorld scene = LevelController.instance.GetPhysicsWorld();
 
 		float		f = 2f;
-		CollisionShape collisionShape = new BoxShape(f, f, f);
+		collisionShape = new BoxShape(f, f, f);
 		
 		BulletSharp.Math.Matrix startMatrix;
 		
@@ -415,7 +418,7 @@ public class Player : MonoBehaviour
 
 		for(int i = 0; i < LevelController.instance.GetDiceCount(); i++)			
 		{
-			BulletSharp.Math.Matrix pos2 = new BulletSharp.Math.Matrix();
+			BulletSharp.Math.Matrix pos2 = BulletSharp.Math.Matrix.Identity;
 
 			pos2.Origin = pos;
 			fallRigidBodies[i].WorldTransform = pos2;
@@ -485,19 +488,19 @@ public class Player : MonoBehaviour
 						{
 							diceRot.Add
 								(
-									new Quaternion(Convert.ToSingle(parts[0]), 
-									               Convert.ToSingle(parts[1]),
-									               Convert.ToSingle(parts[2]),
-									               Convert.ToSingle(parts[3]))
+									new Quaternion(Convert.ToSingle(parts[0], CultureInfo.InvariantCulture), 
+									               Convert.ToSingle(parts[1], CultureInfo.InvariantCulture),
+									               Convert.ToSingle(parts[2], CultureInfo.InvariantCulture),
+									               Convert.ToSingle(parts[3], CultureInfo.InvariantCulture))
 								);
 						}
 						else
 						{
 							dicePos.Add
 								(
-									new Vector3(Convert.ToSingle(parts[0]), 
-									            Convert.ToSingle(parts[1]),
-									            Convert.ToSingle(parts[2]))
+									new Vector3(Convert.ToSingle(parts[0], CultureInfo.InvariantCulture), 
+									            Convert.ToSingle(parts[1], CultureInfo.InvariantCulture),
+									            Convert.ToSingle(parts[2], CultureInfo.InvariantCulture))
 								);
 						}
 					}
@@ -547,7 +550,7 @@ public class Player : MonoBehaviour
 			{
 				dices[i].used = true;
 
-				BulletSharp.Math.Matrix pos = new BulletSharp.Math.Matrix();
+				BulletSharp.Math.Matrix pos = BulletSharp.Math.Matrix.Identity;
 				
 				pos.Origin = beginPos;
 				fallRigidBodies[i].WorldTransform = pos;
@@ -557,7 +560,9 @@ public class Player : MonoBehaviour
 				fallRigidBodies[i].ApplyTorqueImpulse(new BulletSharp.Math.Vector3(sign * UnityEngine.Random.Range(100f, 300f), 0.0f, 0.0f));
 
 
-				fallRigidBodies[i].Orientation.Rotate(Utils.UVec3ToBVec3(UnityEngine.Random.insideUnitSphere * 360.0f));
+				BulletSharp.Math.Quaternion orientation = fallRigidBodies[i].Orientation;
+				orientation.Rotate(Utils.UVec3ToBVec3(UnityEngine.Random.insideUnitSphere * 360.0f));
+				fallRigidBodies[i].WorldTransform = BulletSharp.Math.Matrix.RotationQuaternion(orientation) * BulletSharp.Math.Matrix.Translation(beginPos);
 				
 				fallRigidBodies[i].LinearVelocity = forward * UnityEngine.Random.Range(2.8F, 2.9F) * Utils.BULLET_SCALE_FACTOR;
 				fallRigidBodies[i].ActivationState = ActivationState.ActiveTag;
@@ -685,6 +690,9 @@ public class Player : MonoBehaviour
 
 	public void Unload()
 	{
+		// The next game's dice start again from the first player layer.
+		playerLayer = 8;
+
 		if (GameController.instance.EasyPhysics) return;
 
 		DiscreteDynamicsWorld scene = LevelController.instance.GetPhysicsWorld();
@@ -695,6 +703,7 @@ public class Player : MonoBehaviour
 			scene.RemoveRigidBody(fallRigidBodies[loop]);
 			fallRigidBodies[loop].Dispose();
 		}
+		collisionShape.Dispose();
 	}
 
 	public List<Dice> GetDices()

@@ -6,6 +6,7 @@ public class TableTextureLoader : MonoBehaviour
 	private ResourceRequest resourceRequest;
 	
 	private bool loaded;
+	private Texture2D loadedTexture;
 
 	// Use this for initialization
 	public void Awake()
@@ -31,6 +32,11 @@ public class TableTextureLoader : MonoBehaviour
 				if (tmpTex.LoadImage(tex.bytes))
 				{
 					GetComponent<Renderer>().material.mainTexture = tmpTex;
+					loadedTexture = tmpTex;
+				}
+				else
+				{
+					Destroy(tmpTex);
 				}
 				
 				Resources.UnloadAsset(tex);
@@ -52,9 +58,9 @@ public class TableTextureLoader : MonoBehaviour
 	{
 		// The texture is created at runtime, so it is not freed with the scene and is destroyed
 		// here.
-		if (loaded)
+		if (loadedTexture != null)
 		{
-			Destroy(GetComponent<Renderer>().material.mainTexture);
+			Destroy(loadedTexture);
 		}
 	}
 	

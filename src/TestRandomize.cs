@@ -28,7 +28,7 @@ public class TestRandomize : MonoBehaviour {
 		int win = 0;
 		int lose = 0;
 
-		for(i = 0; i < max - 1; i ++)
+		for(i = 0; i < max; i ++)
 		{
 			G = 0;
 

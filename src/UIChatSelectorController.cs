@@ -91,7 +91,7 @@ public class UIChatSelectorController : MonoBehaviour {
             ButtonTexts[i].text = LocalizationController.GetText(string.Format("Chatter.{0}", 1));
             ButtonObjects[i].gameObject.SetActive(false);
         }
-        for (int i = 0; i < chatList.Count; i++)
+        for (int i = 0; i < chatList.Count && i < Utils.CHAT_INGAME_COUNT; i++)
 		{
 			ButtonTexts[i].text = LocalizationController.GetText(string.Format("Chatter.{0}", chatList[i]));
 			ButtonObjects[i].gameObject.SetActive(true);

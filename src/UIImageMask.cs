@@ -52,7 +52,10 @@ public class UIImageMask : MonoBehaviour
 	{
 		// Destroys the texture of whatever sprite is shown, which may be the cached default or one
 		// assigned by another object.
-		Destroy (image.sprite.texture);
+		if (image.sprite != null)
+		{
+			Destroy (image.sprite.texture);
+		}
 		image.sprite = null;
 	}
 }

@@ -51,6 +51,7 @@ public class UILeaderboardsTab : UIBaseTab
     public void OnUpdateLeaderboard(List<GameSparks.Api.Responses.LeaderboardDataResponse._LeaderboardData> leaderboard)
     {
         ShowActivityIndicator(false);
+        UnloadScrollView();
 
         GameObject item = null;
         UILeaderboardRow row = null;

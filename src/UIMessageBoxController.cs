@@ -142,8 +142,7 @@ public class UIMessageBoxController : MonoBehaviour {
                 if (param == null) {
                     param = new Dictionary<string, object>();
                 }
-                // Add throws if the caller's param already has "overLock".
-                param.Add("overLock", true);
+                param["overLock"] = true;
             }
             HideMessageBox(currentMessageBox);
 		}

@@ -161,6 +161,8 @@ public class UIPanelMenu : MonoBehaviour
                 ChangeColor(rulesButton, workshopColor);
             }
 
+            // A hide still pending from an earlier fade-out must not switch the shown menu off.
+            StopAllCoroutines();
             // The object is activated before FadeIn so that UITransition's Update runs during the
             // fade.
             gameObject.SetActive(true);

@@ -648,7 +648,7 @@ public class User : MonoBehaviour
 
 		if (matchId == string.Empty)
 		{
-			yield return null;
+			yield break;
 		}
 		new LogEventRequest().SetEventKey("CONFIRM_MATCH").SetEventAttribute("MATCH_ID", matchId).Send((response3) =>
 		{
@@ -1664,7 +1664,9 @@ public class User : MonoBehaviour
 		{
 			// The size is taken from the downloaded image. LoadImageIntoTexture then fills the
 			// pixels.
-			playerData.avatar = new Texture2D(www.texture.width, www.texture.height);
+			Texture2D downloaded = www.texture;
+			playerData.avatar = new Texture2D(downloaded.width, downloaded.height);
+			Destroy(downloaded);
 			www.LoadImageIntoTexture(playerData.avatar);
 
 			SetUserPicture(playerData);
@@ -1677,6 +1679,7 @@ public class User : MonoBehaviour
 		{
 			Debug.LogError("LoadUserPicture: error " + www.error);
 		}
+		www.Dispose();
 	}
 
 	public void SetUserPicture(PlayerData playerData)

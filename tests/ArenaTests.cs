@@ -54,6 +54,13 @@ namespace Tests
 				Assert.False(GameController.instance.EasyPhysics);
 				Assert.DoesNotContain("ArenaUI/Fps", p.Screen());
 				p.Do("send ArenaUI/Throw OnClick");
+				// The first replayed frame, dice in the air: each starts turned at random, not only about its spin's axis (x).
+				List<Dice> thrown = Side(true).GetDices();
+				for (int i = 0; i < 300 && Vector3.Distance(thrown[0].transform.position, LevelController.instance.player1DiceSpawner.position) > 0.3f; i++)
+				{
+					p.Game.Wait(Game.FrameTime);
+				}
+				Assert.Contains(thrown, d => Mathf.Abs((d.transform.rotation * Vector3.right).x) < 0.99f);
 				p.WaitFor("Select the dice to rethrow", 60);
 				PlayerData me = User.instance.owner, bot = User.instance.opponent;
 				AssertFaces(Side(true), i => me.dicesValues[i]);
@@ -79,7 +86,8 @@ namespace Tests
 		public void EasyPhysicsReplaysARecordingWithTheServersValues(bool useEasyPhysics, bool bulletFails)
 		{
 			DefaultCollisionConfiguration.StandInNativeMissing = bulletFails;
-			// The recordings are read with the current culture (Convert.ToSingle): the host runs invariant.
+			// A device whose locale writes decimals with a comma reads the recordings ('.') all the same.
+			System.Globalization.CultureInfo culture = System.Globalization.CultureInfo.CurrentCulture;
 			System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
 			try
 			{
@@ -96,6 +104,7 @@ namespace Tests
 			finally
 			{
 				DefaultCollisionConfiguration.StandInNativeMissing = false;
+				System.Globalization.CultureInfo.CurrentCulture = culture;
 			}
 		}
 
@@ -182,6 +191,21 @@ namespace Tests
 				Assert.Equal("BattleTrack1", order[0]);
 				Assert.Equal(new[] { "BattleTrack2", "BattleTrack3" }, order.Skip(1).OrderBy(n => n));
 
+				// A battle with a single track plays it, and again once it ends.
+				MusicController battle = MusicController.instance;
+				GameObject one = new GameObject("OneTrackMusic");
+				one.SetActive(false);
+				AudioSource oneSource = one.AddComponent<AudioSource>();
+				one.AddComponent<MusicController>().tracks = new[] { music.clip };
+				one.SetActive(true);
+				p.Do("wait 1.1");
+				Assert.True(oneSource.isPlaying);
+				oneSource.Stop();
+				p.Do("wait 0.1");
+				Assert.True(oneSource.isPlaying);
+				UnityEngine.Object.Destroy(one);
+				MusicController.instance = battle;
+
 				AudioSource table = LevelController.instance.GetComponent<AudioSource>();
 				p.Do("send ArenaUI/Throw OnClick", "wait 1.6");
 				Assert.True(table.isPlaying);
@@ -266,7 +290,12 @@ namespace Tests
 		{
 			using (Play p = Arena())
 			{
-				p.Do("tap 70 640", "wait 1", "tap 482 320", "wait 1");
+				// A list longer than the selector's slots: the first CHAT_INGAME_COUNT phrases are offered.
+				List<int> chatter = User.instance.GetChatterList();
+				chatter.AddRange(new[] { 5, 6 });
+				p.Do("tap 70 640", "wait 1");
+				Assert.Contains("ChatSelector/Phrase6 \"" + LocalizationController.GetText("Chatter." + chatter[5]) + "\"", p.Screen());
+				p.Do("tap 482 320", "wait 1");
 				Assert.DoesNotContain("ChatSelector", p.Do("tap 300 297", "wait 0.5"));
 				Assert.DoesNotContain("Chat1/Text", p.Screen());
 

@@ -189,6 +189,8 @@ namespace Tests
 				Op("dice " + login + " 66666 12346");
 				p.Do("send mainMenu/Play OnClick", "wait 1", "send play/Play OnClick");
 				p.WaitFor("button ArenaUI/Throw", 60);
+				// The second game's dice take the first game's layers again: the owner's 8.
+				Assert.Equal(8, Owner().GetDices()[0].gameObject.layer);
 				ThrowAndSkip(p, "roundResult/Continue");
 				p.Do("send roundResult/Continue OnClick");
 				ThrowAndSkip(p, "matchResult/Exit");

@@ -257,6 +257,34 @@ namespace Tests
 		}
 
 		[Fact]
+		public void CancellingInTheWaitBeforeTheConfirmEndsTheSearch()
+		{
+			string a = Play.NewLogin("onK"), b = Play.NewLogin("onL");
+			using (Play p = new Play())
+			{
+				using (Second q = new Second())
+				{
+					string mark = q.Start(Array.ConvertAll(SignUp, c => string.Format(c, b)));
+					p.SignUp(a);
+					p.WaitFor("button mainMenu/Play");
+					p.Do("send mainMenu/Play OnClick", "wait 1");
+					q.End(mark);
+					q.Do("send play/Play OnClick", "wait 1");
+					Assert.Contains(" Waiting ", MatchOf(b));
+					p.Do("send play/Play OnClick", "wait 1");
+					Assert.Contains(" Found ", MatchOf(b));
+					// The player cancels within the two seconds before the confirm: no confirm is sent.
+					p.Press("findMatch/Cancel");
+					p.Do("wait 5");
+					string screen = p.Screen();
+					Assert.Contains("button play/Play", screen);
+					Assert.DoesNotContain("ArenaUI", screen);
+					Assert.Contains(" Waiting ", MatchOf(b));
+				}
+			}
+		}
+
+		[Fact]
 		public void AnOpponentQuietFor90SecondsLosesThroughTheConnectionCheck()
 		{
 			using (Play p = new Play())

@@ -38,6 +38,11 @@ namespace Tests
 
 				p.Do("send Cell(Clone) OnClick", "wait 1");
 				Assert.Contains("buyItem/Message \"Buy Ruby dice for 100 credits?\"", p.Screen());
+				// A buy box opened over one that is shown (both above the lock) takes its place.
+				UIMessageBoxController.instance.ShowBuyItem("DICE_2");
+				p.WaitFor("buyItem/Message \"Buy Sapphire dice for 200 credits?\"", 5);
+				UIMessageBoxController.instance.ShowBuyItem("DICE_1");
+				p.WaitFor("buyItem/Message \"Buy Ruby dice for 100 credits?\"", 5);
 				p.Do("send buyItem/Buy OnClick");
 				p.WaitFor("Cell(Clone)#2 \"Ruby dice\" (selected)");
 				Assert.Contains(login + " (" + login + ") credits 0", Play.Server.Operator("players"));

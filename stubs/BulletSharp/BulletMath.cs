@@ -84,7 +84,7 @@ namespace BulletSharp.Math
 			set { M41 = value.X; M42 = value.Y; M43 = value.Z; }
 		}
 
-		internal static Matrix Identity
+		public static Matrix Identity
 		{
 			get
 			{
@@ -123,12 +123,11 @@ namespace BulletSharp.Math
 			return m;
 		}
 
-		// The rotation of the upper 3x3 part (rows normalized). A matrix with no rotation part,
-		// such as new Matrix() with only an origin, counts as no rotation.
+		// The rotation of the upper 3x3 part (rows normalized). A matrix with no rotation basis,
+		// such as new Matrix() with only an origin, has none: its quaternion is not a number.
 		internal Quaternion GetRotation()
 		{
 			JVector x = new JVector(M11, M12, M13), y = new JVector(M21, M22, M23), z = new JVector(M31, M32, M33);
-			if (x.Length() < 1e-6f || y.Length() < 1e-6f || z.Length() < 1e-6f) return new Quaternion(0f, 0f, 0f, 1f);
 			// Rows here are the images of the axes, which are the columns of Jitter2's matrix.
 			JMatrix m = JMatrix.FromColumns(JVector.Normalize(x), JVector.Normalize(y), JVector.Normalize(z));
 			JQuaternion q = JQuaternion.Normalize(JQuaternion.CreateFromMatrix(m));
