@@ -309,6 +309,11 @@ namespace Tests
 				p.WaitFor("mainMenu/credits");
 				own.Stop();
 				p.Do("wait 10");
+				// The verifier checks in real time, a few times a second: the game runs on until it has noticed.
+				for (int i = 0; i < 100 && InternetReachabilityVerifier.Instance.status == InternetReachabilityVerifier.Status.NetVerified; i++)
+				{
+					p.Do("wait 1");
+				}
 				foreach (string tab in new[] { "Leaderboards", "Magazine", "Play" })
 				{
 					p.Do("wait 0.5", "send mainMenu/" + tab + " OnClick", "wait 0.5");
