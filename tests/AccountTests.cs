@@ -1,4 +1,4 @@
-// Jobs 2-7: sign up, log in, Facebook and Twitter sign-in, the profile, the avatar and the
+// Sign up, log in, Facebook and Twitter sign-in, the profile, the avatar and the
 // account-data failure, through the boxes of the host's Boot scene and the game server stand-in.
 using System;
 using System.Diagnostics;

@@ -1,4 +1,4 @@
-// Jobs 26-28: dice physics (BulletSharp stand-in, EasyPhysics recordings), the arena's extras
+// Dice physics (BulletSharp stand-in, EasyPhysics recordings), the arena's extras
 // (camera, FPS text, music and sounds, shadows, table texture) and the debug components, in the
 // arena of a fast match.
 using System;

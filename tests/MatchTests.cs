@@ -1,4 +1,4 @@
-// Jobs 19, 20, 22, 23, 25: matchmaking, the fast match against the server's bot, rounds, match end and
+// Matchmaking, the fast match against the server's bot, rounds, match end and
 // chat, through the host's scenes and the game server stand-in; the hand categories on both sides.
 using System.Collections.Generic;
 using System.Reflection;

@@ -1,4 +1,4 @@
-// Jobs 8-14: the main menu and its tabs, through the host's MainMenu scene and the game server stand-in.
+// The main menu and its tabs, through the host's MainMenu scene and the game server stand-in.
 using System;
 using System.IO;
 using UnityEngine;

@@ -1,6 +1,6 @@
-// Jobs 21, 24 and the player-to-player part of 25: an online match between two games on one game
-// server stand-in. The first game runs in-process (Play); the second is the host program (Host.dll)
-// run as a process of its own, driven by the same commands on its standard input.
+// An online match between two games on one game server stand-in. The first game runs in-process
+// (Play); the second is the host program (Host.dll) run as a process of its own,
+// driven by the same commands on its standard input.
 using System;
 using System.Diagnostics;
 using System.IO;

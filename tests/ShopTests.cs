@@ -1,4 +1,4 @@
-// Jobs 15-18: the magazine, the bank, store purchases, free credits, the workshop and the chatter
+// The magazine, the bank, store purchases, free credits, the workshop and the chatter
 // workshop, through the host's menu scene, the store and ads stand-ins and the game server stand-in.
 using UnityEngine.Purchasing;
 using Xunit;

@@ -1,4 +1,4 @@
-// Job 1: the start, through the host's Boot scene and the game server stand-in.
+// The start, through the host's Boot scene and the game server stand-in.
 using UnityEngine.SceneManagement;
 using Xunit;
 
