@@ -44,7 +44,7 @@ public class UIPlayTab : UIBaseTab {
 		white.a = 0f;
 		Color grayColor = new Color(.6f, .6f, .6f, 0);
 		ObscuredLong wins = User.instance.GetWins();
-		ObscuredInt betIndex = (ObscuredInt)User.instance.GetBetIndex();
+		ObscuredInt betIndex = User.instance.GetBetIndex();
 		UpdateUI();
 		bet1OriginalSprite = bet1Button.image.sprite;
 		bet2OriginalSprite = bet2Button.image.sprite;

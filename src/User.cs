@@ -574,7 +574,7 @@ public class User : MonoBehaviour
 	{
 		findMatchAttempt++;
 		int betIndex = GetBetIndex();
-		new LogEventRequest().SetEventKey("FIND_MATCH").SetEventAttribute("BET_INDEX", (int)betIndex).SetEventAttribute("VERSION", (int)GameController.instance.serverApiVersion).Send((response2) =>
+		new LogEventRequest().SetEventKey("FIND_MATCH").SetEventAttribute("BET_INDEX", betIndex).SetEventAttribute("VERSION", GameController.instance.serverApiVersion).Send((response2) =>
 		{
 			if (response2.HasErrors)
 			{
@@ -692,7 +692,7 @@ public class User : MonoBehaviour
 	public void CreateMatch()
 	{
 		int betIndex = GetBetIndex();
-		new LogEventRequest().SetEventKey("MAKE_MATCH").SetEventAttribute("BET_INDEX", (int)betIndex)
+		new LogEventRequest().SetEventKey("MAKE_MATCH").SetEventAttribute("BET_INDEX", betIndex)
 			.SetEventAttribute("ARENA", GameController.instance.GetArena()).Send((response) =>
 		{
 			if (response.HasErrors)
@@ -880,7 +880,7 @@ public class User : MonoBehaviour
 		new LogEventRequest().SetEventKey("MAKE_FAST_MATCH").
 			SetEventAttribute("LANG", 0).
 			SetEventAttribute("MATCH_ID", matchId).
-			SetEventAttribute("BET_INDEX", (int)betIndex).
+			SetEventAttribute("BET_INDEX", betIndex).
 			Send((response) =>
 		{
 			if (!response.HasErrors)
@@ -933,7 +933,7 @@ public class User : MonoBehaviour
 		}
 		// The owner is slot 1 when the server's player1Id equals this userId, and slot 2
 		// otherwise. Fields are read as "player1Score", "player2Score" and so on.
-		if ((string)data.GetString("player1Id") == userId)
+		if (data.GetString("player1Id") == userId)
 		{
 			FillPlayerData(data, owner, 1);
 			FillPlayerData(data, opponent, 2);
@@ -952,7 +952,7 @@ public class User : MonoBehaviour
 			Debug.LogError("Empty player data!");
 			return;
 		}
-		if ((string)data.GetString("player1Id") == userId)
+		if (data.GetString("player1Id") == userId)
 		{
 			FillPlayerData(data, opponent, 2);
 		}
@@ -966,7 +966,7 @@ public class User : MonoBehaviour
 	{
 		// Runs once for each FillPlayerData call. Both calls read the same "move" field, so myMove
 		// ends up the same either way.
-		myMove = ((string)data.GetString("move") == userId);
+		myMove = (data.GetString("move") == userId);
 		playerData.rethrow = false;
 		playerData.name = data.GetString("player" + index + "Name");
 		playerData.id = data.GetString("player" + index + "Id");
@@ -1009,7 +1009,7 @@ public class User : MonoBehaviour
 	{
 		if (temp.HasValue == true)
 		{
-			return (int)temp.Value;
+			return temp.Value;
 		}
 		return 0;
 	}
