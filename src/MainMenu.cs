@@ -121,9 +121,9 @@ public class MainMenu : MonoBehaviour
 		bool overlocked = false;
 		
 		//disable fading on stage change panel if message box showed
-		float stageChangePanelFade = (instantShow)?0:0.4f;
-		// With a message box up, the swap waits for the box's fade-out plus 0.1 s instead of 0.4
-		// s, and the current tab is hidden at once rather than faded.
+		float stageChangePanelFade = (instantShow)?0:Utils.PANEL_FADE_OUT_TIME;
+		// With a message box up, the swap waits for the box's fade-out plus 0.1 s instead of the
+		// tab's fade-out time, and the current tab is hidden at once rather than faded.
 		if (isVisibleMessateBox)
 		{
 			overlocked = UIMessageBoxController.instance.IsCurrentMessageBoxIsOverlocked();

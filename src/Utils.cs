@@ -23,8 +23,7 @@ public static class Utils
 	public const float PANEL_FADE_IN_TIME = 0.4f;
 
 	/// <summary>
-	/// Seconds a tab takes to fade out; it matches the 0.4 s pause MainMenu waits before it swaps
-	/// tabs.
+	/// Seconds a tab takes to fade out; MainMenu waits as long before it swaps tabs.
 	/// </summary>
 	public const float PANEL_FADE_OUT_TIME = 0.4f;
 
